@@ -75,13 +75,14 @@ namespace KNmIchelWCFServer
             List<object> errores = new List<object>();
             lock (Proveedores)
             {
-                if (!Proveedores.ContainsKey(ProviderName))
+                List<object[]> filas;
+                if (!Proveedores.TryGetValue(ProviderName, out filas))
                 {
-                    Proveedores[ProviderName] = new List<object[]>();
+                    Proveedores[ProviderName] = filas = new List<object[]>();
                 }
                 foreach (object fila in (object[])Delta)
                 {
-                    if (fila is object[]) Proveedores[ProviderName].Add((object[])fila); else errores.Add(fila);
+                    if (fila is object[]) filas.Add((object[])fila); else errores.Add(fila);
                 }
             }
             ErrorCount = errores.Count;
