@@ -18,7 +18,7 @@ namespace Example
             string error;
             int login = servidor.ProgramLogin(new object[] { args[2], args[3] }, out datos, out error);
             Console.WriteLine("ProgramLogin: " + login + " " + error);
-            if (login != 0)
+            if (login != 1)
             {
                 return;
             }

@@ -54,13 +54,13 @@ namespace KNmIchelBD
         /// <summary>
         /// Rebuilds the channel from the last endpoint values and replays the last login input,
         /// because a new channel starts a new session. The channel must exist before the login can
-        /// run. A login result of 1 is treated as a failure and becomes a COMException carrying the
-        /// server's error text.
+        /// run. A login result other than 1 is treated as a failure and becomes a COMException
+        /// carrying the error text.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
             }
@@ -308,12 +308,17 @@ namespace KNmIchelBD
 
         /// <summary>
         /// The endpoint values are kept so that InicializaServer can rebuild the channel after a
-        /// failure.
+        /// failure. The channel it replaces is aborted, so that it is not left open.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
 
             com = new KactusDiscovery.ServiceWrapper<KNmIchelBD.ServiceReference.IKNmIchelWCF>(valueA, valueB).Channel;
         }

@@ -30,7 +30,7 @@ namespace KNmIchelBD.Tests
         private void Iniciar()
         {
             servidor.Set_Appserver("localhost", Puerto.ToString());
-            Assert.Equal(0, servidor.ProgramLogin(new object[] { "ana", "secreto" }, out datos, out error));
+            Assert.Equal(1, servidor.ProgramLogin(new object[] { "ana", "secreto" }, out datos, out error));
         }
 
         private void Reabrir(string clave)
@@ -48,11 +48,11 @@ namespace KNmIchelBD.Tests
         }
 
         [Fact]
-        public void ProgramLogin_da_0_con_el_usuario_o_1_con_el_texto_del_servidor()
+        public void ProgramLogin_da_1_con_el_usuario_o_0_con_el_texto_del_servidor()
         {
             Iniciar();
             Assert.Equal(new object[] { "ana" }, datos);
-            Assert.Equal(1, servidor.ProgramLogin(new object[] { "ana", "mala" }, out datos, out error));
+            Assert.Equal(0, servidor.ProgramLogin(new object[] { "ana", "mala" }, out datos, out error));
             Assert.Equal("Usuario o clave no válidos", error);
         }
 

@@ -140,7 +140,7 @@ namespace KNmIchelWCFServer
             sesionIniciada = Equals(pDataIN[0], Usuario) && Equals(pDataIN[1], Clave);
             pDataOUT = sesionIniciada ? new object[] { Usuario } : new object[0];
             pStError = sesionIniciada ? "" : "Usuario o clave no válidos";
-            return sesionIniciada ? 0 : 1;
+            return sesionIniciada ? 1 : 0;
         }
 
         public int Generic(object[] pDataIN, out object[] pDataOUT)
