@@ -24,7 +24,7 @@ namespace KNmIchelBD.Tests
 
         public void Dispose()
         {
-            host.Abort();
+            host.Close();
         }
 
         private void Iniciar()
@@ -35,7 +35,7 @@ namespace KNmIchelBD.Tests
 
         private void Reabrir(string clave)
         {
-            host.Abort();
+            host.Close();
             host = KNmIchelWCF.Abrir(Puerto, "ana", clave);
         }
 
