@@ -12,7 +12,7 @@ namespace KNmIchelBD
     [ComVisible(true)]
     public interface IKNmIchel
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         Int32 Generic(object pDataIN, out object pDataOUT);
         System.DateTime BuscarFechaServidor();
@@ -44,8 +44,8 @@ namespace KNmIchelBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
@@ -59,7 +59,7 @@ namespace KNmIchelBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
@@ -310,17 +310,17 @@ namespace KNmIchelBD
         /// The endpoint values are kept so that InicializaServer can rebuild the channel after a
         /// failure. The channel it replaces is aborted, so that it is not left open.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
 
-            com = new KactusDiscovery.ServiceWrapper<KNmIchelBD.ServiceReference.IKNmIchelWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<KNmIchelBD.ServiceReference.IKNmIchelWCF>(host, port).Channel;
         }
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)

@@ -8,7 +8,7 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens the channel of contract T to the application server at net.tcp://valueA:valueB/ and
+    /// Opens the channel of contract T to the application server at net.tcp://host:port/ and
     /// the contract's name without its leading I. The binding has no security; net.tcp gives the
     /// session that the contract requires.
     /// </summary>
@@ -16,10 +16,10 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                "net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name.Substring(1));
+                "net.tcp://" + host + ":" + port + "/" + typeof(T).Name.Substring(1));
             KnownTypesBehavior.Apply(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
         }
