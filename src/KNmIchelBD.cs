@@ -132,7 +132,7 @@ namespace KNmIchelBD
             // }.
             if (Params is System.DBNull) { Params = ""; }
             object[] oParams;
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 oParams = (object[])Params;
             }
@@ -332,9 +332,8 @@ namespace KNmIchelBD
                 g_data_in = p_data_in;
 
                 object[] p = (object[])p_data_in;
-                int m = 0;
                 object[] pOUT;
-                m = com.ProgramLogin(p, out pOUT, out p_txtError);
+                int m = com.ProgramLogin(p, out pOUT, out p_txtError);
                 p_data_out = pOUT;
 
                 return m;
@@ -345,13 +344,13 @@ namespace KNmIchelBD
             }
             catch (CommunicationException ex)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
                 return 0;
             }
             catch (TimeoutException ex)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
                 return 0;
             }
@@ -475,8 +474,7 @@ namespace KNmIchelBD
             try
             {
                 object[] aDataIN = (object[])pDataIN;
-                int rm = com.GenerarRMT(aDataIN);
-                return rm;
+                return com.GenerarRMT(aDataIN);
             }
             catch (FaultException ex)
             {
