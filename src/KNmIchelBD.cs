@@ -128,8 +128,8 @@ namespace KNmIchelBD
             // A null CommandText is replaced with an empty string before the call is sent.
             if (CommandText == null) CommandText = "";
             // The contract takes object[], so a DBNull becomes "" and any non-array value is
-            // wrapped in a one-element array. For example, DBNull becomes { "" } and 5 becomes { 5
-            // }.
+            // wrapped in a one-element array. For example, DBNull becomes { "" } and 5 becomes
+            // { 5 }.
             if (Params is System.DBNull) { Params = ""; }
             object[] oParams;
             if (Params is object[])
